@@ -124,9 +124,6 @@ namespace MegaRunner {
             mesh.CopyAbsoluteBoneTransformsTo(transforms);
             foreach (ModelMesh m in mesh.Meshes) {
                 foreach (BasicEffect effect in m.Effects) {
-                    // ShaderIndex 4 selects the normal lit shader branch; DrawPhantomed passes 1
-                    // instead, and that is its only difference from this overload.
-                    effect.Parameters["ShaderIndex"].SetValue(4);
                     effect.LightingEnabled = true;
                     effect.AmbientLightColor = new Vector3(0.75f, 0.75f, 0.75f);
                     effect.DirectionalLight0.Enabled = true;
@@ -147,7 +144,6 @@ namespace MegaRunner {
             mesh.CopyAbsoluteBoneTransformsTo(transforms);
             foreach (ModelMesh m in mesh.Meshes) {
                 foreach (BasicEffect effect in m.Effects) {
-                    effect.Parameters["ShaderIndex"].SetValue(1);
                     effect.LightingEnabled = true;
                     effect.AmbientLightColor = new Vector3(0.75f, 0.75f, 0.75f);
                     effect.DirectionalLight0.Enabled = true;
@@ -166,7 +162,6 @@ namespace MegaRunner {
             mesh.CopyAbsoluteBoneTransformsTo(transforms);
             foreach (ModelMesh m in mesh.Meshes) {
                 foreach (BasicEffect effect in m.Effects) {
-                    effect.Parameters["ShaderIndex"].SetValue(4);
                     effect.LightingEnabled = true;
                     effect.AmbientLightColor = new Vector3(0.75f, 0.75f, 0.75f);
                     effect.DirectionalLight0.Enabled = true;
@@ -199,8 +194,7 @@ namespace MegaRunner {
             }
         }
         /// <summary>
-        /// Unlike the other Draw overloads this one never sets ShaderIndex, so the effect keeps
-        /// whatever index the previous draw left on it, and the alpha argument is not used.
+        /// The alpha argument is not used.
         /// </summary>
         public void Draw(Camera camera, Matrix rotation, float alpha) {
             Matrix[] transforms = new Matrix[mesh.Bones.Count];

@@ -32,7 +32,6 @@ namespace MegaRunner
 			{
 				foreach (BasicEffect effect in meshPart.Effects)
 				{
-					effect.Parameters["ShaderIndex"].SetValue(4);
 
 					effect.LightingEnabled = true;
 					effect.AmbientLightColor = new Vector3(0.75f, 0.75f, 0.75f);

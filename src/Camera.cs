@@ -38,7 +38,6 @@ namespace MegaRunner {
             mesh.CopyAbsoluteBoneTransformsTo(transforms);
             foreach (ModelMesh m in mesh.Meshes) {
                 foreach (BasicEffect effect in m.Effects) {
-                    effect.Parameters["ShaderIndex"].SetValue(4);
                     effect.LightingEnabled = true;
                     effect.AmbientLightColor = new Vector3(0.75f, 0.75f, 0.75f);
                     effect.DirectionalLight0.Enabled = true;

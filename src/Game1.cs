@@ -174,6 +174,7 @@ namespace MegaRunner
             mainMenu.AddItem("Credits");
             if(trial)
             mainMenu.AddItem("Unlock Full Game");
+            mainMenu.AddItem("Level Editor");
             mainMenu.AddItem("Exit");
             mainMenu.IsActive = true;
             //--------UNLOCK-------------
@@ -610,7 +611,7 @@ namespace MegaRunner
                 fileIn.Close();
 
             }
-            catch (System.IO.FileNotFoundException)
+            catch (IsolatedStorageException)
             {
                 completed_levels = 0;
                 current_level = 1;
@@ -761,7 +762,7 @@ namespace MegaRunner
                 fileIn.Close();
 
             }
-            catch (System.IO.FileNotFoundException)
+            catch (IsolatedStorageException)
             {
                 graphics.IsFullScreen = false;
                 graphics.PreferredBackBufferWidth = 800;
@@ -801,6 +802,7 @@ namespace MegaRunner
                         mainMenu.AddItem("Start Game");
                         mainMenu.AddItem("Options");
                         mainMenu.AddItem("Credits");
+                        mainMenu.AddItem("Level Editor");
                         mainMenu.AddItem("Exit");
                         SaveLicenceKey();
                     }
@@ -914,6 +916,7 @@ namespace MegaRunner
                     mainMenu.AddItem("Start Game");
                     mainMenu.AddItem("Options");
                     mainMenu.AddItem("Credits");
+                    mainMenu.AddItem("Level Editor");
                     mainMenu.AddItem("Exit");
                     mainMenu.IsActive = true;
                 }
@@ -1608,7 +1611,7 @@ namespace MegaRunner
                                 {
                                     SaveGame();
                                     SaveSettings();
-                                    Process.Start("8BitNight.exe");
+                                    Process.Start(Environment.ProcessPath);
                                     this.Exit();
                                 }
                             }
@@ -1656,7 +1659,7 @@ namespace MegaRunner
                                     }
                                     if (unlockMenu.selected == "Buy Now")
                                     {
-                                        Process.Start("buy.url");
+                                        Process.Start(new ProcessStartInfo("buy.url") { UseShellExecute = true });
                                         this.Exit();
                                     }
                                     b2 = true;

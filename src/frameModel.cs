@@ -54,7 +54,6 @@ namespace MegaRunner
             {
                 foreach (BasicEffect effect in m.Effects)
                 {
-                    effect.Parameters["ShaderIndex"].SetValue(4);
                     effect.LightingEnabled = true;
                     effect.AmbientLightColor = new Vector3(0.75f, 0.75f, 0.75f);
                     effect.DirectionalLight0.Enabled = true;
@@ -79,7 +78,6 @@ namespace MegaRunner
             {
                 foreach (BasicEffect effect in m.Effects)
                 {
-                    effect.Parameters["ShaderIndex"].SetValue(4);
                     effect.LightingEnabled = true;
                     effect.AmbientLightColor = new Vector3(0.75f, 0.75f, 0.75f);
                     effect.DirectionalLight0.Enabled = true;
@@ -102,7 +100,6 @@ namespace MegaRunner
             {
                 foreach (BasicEffect effect in m.Effects)
                 {
-                    effect.Parameters["ShaderIndex"].SetValue(4);
                     // Swaps in the given skin texture, which stays on the shared effect for any
                     // later draw of the same model.
                     effect.TextureEnabled = true;
@@ -129,7 +126,6 @@ namespace MegaRunner
             {
                 foreach (BasicEffect effect in m.Effects)
                 {
-                    effect.Parameters["ShaderIndex"].SetValue(4);
                     effect.TextureEnabled = true;
                     effect.Texture = heroskin2;
                     effect.LightingEnabled = true;
