@@ -1531,7 +1531,10 @@ namespace MegaRunner
                 if (preShow)
                     {
                     if (obj.kind == 19 || obj.kind == 20 || obj.kind == 28)
+                        {
                         blockList.RemoveAt(i--);
+                        continue;
+                        }
                     }
 
                 // Small enemies of these kinds become generators. They never act themselves; they
