@@ -1033,7 +1033,7 @@ namespace MegaRunner
 
                     if (now.IsKeyDown(Keys.Space) && pre.IsKeyUp(Keys.Space) || (now_xbox.Buttons.A == ButtonState.Pressed && pre_xbox.Buttons.A == ButtonState.Released))
                     {
-                        dialog.state = 0;
+                        dialog.NextPage();
                     }
 
                     if (!dialog.IsActive)
