@@ -76,7 +76,7 @@ namespace MegaRunner
             // with no opening or typing.
             this.drawHeight = 640;
             this.state = 1;
-            this.textCount = 0;
+            this.textCount = text.Length;
             this.draw_text = text;
             this.k_height = k_height;
             this.k_width = k_width;

@@ -378,6 +378,10 @@ namespace MegaRunner.Tests
                     game.Press(Keys.NumPad0);
                     game.Press(Keys.Right);
                     game.Press(Keys.NumPad0);
+                    game.Press(Keys.F1);
+                    game.Idle(5);
+                    PopUp help = game.Get<PopUp>("editor_text_hint");
+                    Assert.Equal(help.text, help.draw_text);
                     game.Press(Keys.F10);
                     Assert.Equal(number + 1, game.Get<int>("Playlevel"));
                     level.LoadLevel(number);
