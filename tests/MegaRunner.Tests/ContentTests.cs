@@ -116,9 +116,10 @@ namespace MegaRunner.Tests
                 device.DepthStencilState = DepthStencilState.Default;
                 block.Draw(camera, Matrix.Identity);
                 device.SetRenderTarget(null);
-                Color centre = Pixels(target)[32 * 64 + 32];
+                Color[] pixels = Pixels(target);
+                Color centre = pixels[32 * 64 + 32];
                 Assert.True(centre.R + centre.G + centre.B > 60);
-                Assert.Equal(Color.Black, Pixels(target)[0]);
+                Assert.Equal(Color.Black, pixels[0]);
             });
         }
 

@@ -49,7 +49,7 @@ namespace MegaRunner.Tests
             Exception error = null;
             // Games are not disposed: SDL's window teardown hangs now and then under Xvfb, and
             // a disposed game shuts the sound system down for the rest of the process.
-            Job thread = new Job(() =>
+            Job job = new Job(() =>
             {
                 try
                 {
@@ -64,8 +64,8 @@ namespace MegaRunner.Tests
                     error = e;
                 }
             });
-            Work.Add(thread);
-            thread.Join();
+            Work.Add(job);
+            job.Join();
             if (error != null) ExceptionDispatchInfo.Capture(error).Throw();
         }
 
@@ -96,29 +96,32 @@ namespace MegaRunner.Tests
             throw new MissingFieldException(o.GetType().Name, name);
         }
 
-        /// <summary>Sets the game's key states to a fresh press of the keys and runs one update.</summary>
+        /// <summary>Runs one update with these key states before (pre) and now.</summary>
+        public static void Step(this Game1 game, KeyboardState pre, KeyboardState now)
+        {
+            game.Set("pre", pre);
+            game.Set("now", now);
+            if (game.intro) game.UpdateIntro(Frame);
+            else game.UpdateNotIntro(Frame);
+        }
+
+        /// <summary>Runs one update with a fresh press of the keys.</summary>
         public static void Press(this Game1 game, params Keys[] keys)
         {
-            game.Set("pre", new KeyboardState());
-            game.Set("now", new KeyboardState(keys));
-            Step(game);
+            game.Step(new KeyboardState(), new KeyboardState(keys));
+        }
+
+        /// <summary>Runs one update with the key just let go.</summary>
+        public static void Release(this Game1 game, Keys key)
+        {
+            game.Step(new KeyboardState(key), new KeyboardState());
         }
 
         /// <summary>Runs updates with no key down, so menu cool-downs run out.</summary>
         public static void Idle(this Game1 game, int frames = 20)
         {
             for (int i = 0; i < frames; i++)
-            {
-                game.Set("pre", new KeyboardState());
-                game.Set("now", new KeyboardState());
-                Step(game);
-            }
-        }
-
-        static void Step(Game1 game)
-        {
-            if (game.intro) game.UpdateIntro(Frame);
-            else game.UpdateNotIntro(Frame);
+                game.Step(new KeyboardState(), new KeyboardState());
         }
     }
 }

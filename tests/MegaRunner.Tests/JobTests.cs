@@ -151,11 +151,7 @@ namespace MegaRunner.Tests
                 Level level = Play(game);
                 Vector3 start = level.hero.position;
                 for (int i = 0; i < 20; i++)
-                {
-                    game.Set("pre", new KeyboardState(Keys.Right));
-                    game.Set("now", new KeyboardState(Keys.Right));
-                    game.UpdateNotIntro(GameHost.Frame);
-                }
+                    game.Step(new KeyboardState(Keys.Right), new KeyboardState(Keys.Right));
                 Assert.True(level.hero.position.X > start.X + 0.5f);
                 game.Idle(60);
                 float ground = level.hero.position.Y;
@@ -297,30 +293,18 @@ namespace MegaRunner.Tests
                 Choose(game, 1);
                 Assert.True(game.Get<bool>("enterKey"));
 
-                foreach (Keys key in new[] { Keys.D9, Keys.D9, Keys.D9, Keys.D9 })
-                {
-                    game.Set("pre", new KeyboardState(key));
-                    game.Set("now", new KeyboardState());
-                    game.UpdateNotIntro(GameHost.Frame);
-                }
+                for (int i = 0; i < 4; i++)
+                    game.Release(Keys.D9);
                 Assert.Equal("9999-", game.licenseKey);
-                game.Set("pre", new KeyboardState(Keys.Back));
-                game.Set("now", new KeyboardState());
-                game.UpdateNotIntro(GameHost.Frame);
+                game.Release(Keys.Back);
                 Assert.Equal("999", game.licenseKey);
                 for (int i = 0; i < 5; i++)
-                {
-                    game.Set("pre", new KeyboardState(Keys.D9));
-                    game.Set("now", new KeyboardState());
-                    game.UpdateNotIntro(GameHost.Frame);
-                }
+                    game.Release(Keys.D9);
                 Assert.Equal("9999-9999", game.licenseKey);
                 Assert.True(game.Get<bool>("trial"));
                 Assert.Contains("Unlock Full Game", Menu(game, "mainMenu").Get<List<string>>("Items"));
 
-                game.Set("pre", new KeyboardState(Keys.Enter));
-                game.Set("now", new KeyboardState());
-                game.UpdateNotIntro(GameHost.Frame);
+                game.Release(Keys.Enter);
                 Assert.False(game.Get<bool>("enterKey"));
                 Assert.True(Menu(game, "mainMenu").IsActive);
             });
