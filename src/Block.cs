@@ -144,7 +144,7 @@ namespace MegaRunner {
             mesh.CopyAbsoluteBoneTransformsTo(transforms);
             foreach (ModelMesh m in mesh.Meshes) {
                 foreach (BasicEffect effect in m.Effects) {
-                    effect.LightingEnabled = true;
+                    effect.LightingEnabled = false;
                     effect.AmbientLightColor = new Vector3(0.75f, 0.75f, 0.75f);
                     effect.DirectionalLight0.Enabled = true;
                     effect.DirectionalLight0.DiffuseColor = Vector3.One;

@@ -1708,7 +1708,7 @@ namespace MegaRunner
                                     if (level.hero.dead == true && level.hero.comp == false)
                                     {
                                         AddToFade();
-                                        level.LoadLevel(level.GetLevel(Playlevel));
+                                        level.LoadLevel(PlayByLevelList ? level.GetLevel(Playlevel) : Playlevel);
                                         level.BuildLevelForGame();
                                         KillDialog();
                                         teleport_s.Play(level.soundvolume, 0, 0);
@@ -1723,7 +1723,7 @@ namespace MegaRunner
                                         {
                                             completed_levels = Playlevel - 1;
                                         }
-                                        level.LoadLevel(level.GetLevel(Playlevel));
+                                        level.LoadLevel(PlayByLevelList ? level.GetLevel(Playlevel) : Playlevel);
                                         level.BuildLevelForGame();
                                         KillDialog();
                                         teleport_s.Play(level.soundvolume, 0, 0);
@@ -1735,7 +1735,7 @@ namespace MegaRunner
                                     level.pause = !level.pause;
                                     pauseMenu.IsActive = false;
                                     AddToFade();
-                                    level.LoadLevel(level.GetLevel(Playlevel));
+                                    level.LoadLevel(PlayByLevelList ? level.GetLevel(Playlevel) : Playlevel);
                                     level.BuildLevelForGame();
                                     KillDialog();
                                     teleport_s.Play(level.soundvolume, 0, 0);
@@ -2377,7 +2377,7 @@ namespace MegaRunner
                 }
                 if (now.IsKeyDown(Keys.PrintScreen) && !pre.IsKeyDown(Keys.PrintScreen))
                 {
-                    using (Stream stream = File.OpenWrite("Content\\levels\\ss\\level" + Playlevel.ToString() + ".jpg"))
+                    using (Stream stream = File.OpenWrite("Content/levels/ss/level" + Playlevel.ToString() + ".jpg"))
                     {
                         finalScreen.SaveAsJpeg(stream, width, height);
                     }

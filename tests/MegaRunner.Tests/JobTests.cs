@@ -377,5 +377,35 @@ namespace MegaRunner.Tests
                 }
             });
         }
+
+        [Fact]
+        public void EditorTestRestartLevelReloadsTheEditedFile()
+        {
+            GameHost.Run(game =>
+            {
+                game.Press(Keys.Enter);
+                game.Idle();
+                Choose(game, 4);
+                Choose(game, 0);
+                int number = game.Get<int>("Playlevel");
+                try
+                {
+                    Level level = game.Get<Level>("level");
+                    game.Press(Keys.NumPad0);
+                    game.Press(Keys.T);
+                    Assert.Equal("GameplayScreen", Screen(game));
+                    game.Press(Keys.Escape);
+                    game.Idle();
+                    Choose(game, 1);
+                    Assert.False(level.pause);
+                    Assert.Equal(number, level.levelNum);
+                    Assert.Single(level.Get<List<Block>>("blockList"));
+                }
+                finally
+                {
+                    File.Delete("Content/levels/level" + number + ".lvl");
+                }
+            });
+        }
     }
 }
