@@ -207,6 +207,24 @@ namespace MegaRunner.Tests
         }
 
         [Fact]
+        public void MirrorLandTurnsFromTheStartAndBackWithTheHeroAlive()
+        {
+            GameHost.Run(game =>
+            {
+                Level level = Play(game, 3);
+                Assert.Equal(15, level.levelNum);
+                foreach (var (key, angle) in new[] { (Keys.D, 180f), (Keys.A, 0f) })
+                {
+                    game.Press(key);
+                    game.Idle(120);
+                    Assert.False(level.rotating);
+                    Assert.Equal(angle, level.angle_h);
+                    Assert.False(level.hero.dead);
+                }
+            });
+        }
+
+        [Fact]
         public void PauseMenuContinuesRestartsAndGoesBackToTheLevelSelect()
         {
             GameHost.Run(game =>

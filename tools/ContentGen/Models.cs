@@ -81,6 +81,9 @@ namespace ContentGen
             return Xnb(readers, 3, w =>
             {
                 string name = Path.GetFileName(path);
+                // Ladders are a thin slab in depth (z -0.25..0.25, as thin as the rope and sign in
+                // a level), so the hero climbing them stands in front of it and stays visible.
+                float depth = name.StartsWith("les") ? 0.25f : 1f;
                 w.Write(1u);                                          // bones
                 w.Write((byte)2); w.Write(name);                      // bone name (StringReader)
                 foreach (float f in new float[] { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1 }) w.Write(f);
@@ -109,7 +112,7 @@ namespace ContentGen
                     foreach (var k in c)
                     {
                         var p = nrm + k[0] * u + k[1] * v;
-                        w.Write(p.X); w.Write(p.Y); w.Write(p.Z); w.Write(nrm.X); w.Write(nrm.Y); w.Write(nrm.Z); w.Write(k[2]); w.Write(k[3]);
+                        w.Write(p.X); w.Write(p.Y); w.Write(p.Z * depth); w.Write(nrm.X); w.Write(nrm.Y); w.Write(nrm.Z); w.Write(k[2]); w.Write(k[3]);
                     }
                     foreach (int i in new[] { 0, 1, 2, 0, 2, 3 }) iw.Write((ushort)(face * 4 + i));
                 }
