@@ -6,8 +6,9 @@ namespace ContentGen
 {
     /// <summary>
     /// Placeholder models: every Content.Load&lt;Model&gt; path in Game1.LoadContent becomes a cube
-    /// from -1 to 1 (24 vertices Position+Normal+TextureCoordinate, 36 16-bit indices, one bone,
-    /// one mesh, one part) with a BasicEffect in a flat colour picked from the name.
+    /// from -1 to 1, the ladders only -0.25 to 0.25 in depth (24 vertices Position+Normal+
+    /// TextureCoordinate, 36 16-bit indices, one bone, one mesh, one part) with a BasicEffect in a
+    /// flat colour picked from the name.
     /// models/alphabox gets an AlphaTestEffect (Block.DrawAlpha casts to it) that samples the 1x1
     /// white texture models/alphabox_white.xnb, since MonoGame resolves effect textures as .xnb only.
     /// </summary>
@@ -81,8 +82,8 @@ namespace ContentGen
             return Xnb(readers, 3, w =>
             {
                 string name = Path.GetFileName(path);
-                // Ladders are a thin slab in depth (z -0.25..0.25, as thin as the rope and sign in
-                // a level), so the hero climbing them stands in front of it and stays visible.
+                // Ladders are as thin in depth as the rope and sign are in a level, so the hero
+                // climbing one stays in front of it.
                 float depth = name.StartsWith("les") ? 0.25f : 1f;
                 w.Write(1u);                                          // bones
                 w.Write((byte)2); w.Write(name);                      // bone name (StringReader)
