@@ -1527,7 +1527,7 @@ namespace MegaRunner
 
                                             selectLevelMenu.IsActive = false;
 
-                                            editor = false;
+                                            editor = false; PlayByLevelList = true;
                                             level.editor_mode = false;
                                             currentScreen = Screen.GameplayScreen;
                                             Playlevel = current_level;
@@ -1586,7 +1586,7 @@ namespace MegaRunner
                                 }
                                 if (selectLevelEditorMenu.selected == "Back")
                                 {
-                                    level.LoadLevel(level.GetLevel(Playlevel));
+                                    level.LoadLevel(PlayByLevelList ? level.GetLevel(Playlevel) : Playlevel);
                                     level.BuildLevelForGame();
                                     KillDialog();
                                     selectLevelEditorMenu.IsActive = false;
@@ -1717,9 +1717,9 @@ namespace MegaRunner
                                     {
                                         AddToFade();
                                         Playlevel++;
-                                        current_level++;
+                                        if (PlayByLevelList) current_level++;
                                         PlayMusicWorld();
-                                        if (completed_levels < Playlevel - 1)
+                                        if (PlayByLevelList && completed_levels < Playlevel - 1)
                                         {
                                             completed_levels = Playlevel - 1;
                                         }

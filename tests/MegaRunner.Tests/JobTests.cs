@@ -397,7 +397,7 @@ namespace MegaRunner.Tests
         }
 
         [Fact]
-        public void EditorTestRestartLevelReloadsTheEditedFile()
+        public void EditorTestReloadsTheEditedFileAndLeavesListPlayAlone()
         {
             GameHost.Run(game =>
             {
@@ -418,6 +418,37 @@ namespace MegaRunner.Tests
                     Assert.False(level.pause);
                     Assert.Equal(number, level.levelNum);
                     Assert.Single(level.Get<List<Block>>("blockList"));
+
+                    // With no gold the test level is complete at once: Continue goes on to the
+                    // next file and leaves the list's progress as it was.
+                    game.Idle(1);
+                    Assert.Equal("Level Complete", Menu(game, "pauseMenu").header);
+                    game.Press(Keys.Enter);
+                    Assert.Equal(number + 1, level.levelNum);
+                    Assert.Equal(1, game.Get<int>("current_level"));
+                    Assert.Equal(0, game.completed_levels);
+
+                    // Back To Menu, the level select's Back, then Level Editor -> Back.
+                    game.Press(Keys.Escape);
+                    game.Idle();
+                    Choose(game, 2);
+                    Assert.True(Menu(game, "selectLevelMenu").IsActive);
+                    game.Press(Keys.Escape);
+                    game.Idle();
+                    Choose(game, 4);
+                    Choose(game, 3);
+                    Assert.True(Menu(game, "mainMenu").IsActive);
+
+                    // List play after the editor restarts the list's level, not a file number.
+                    Choose(game, 0);
+                    game.completed_levels = 1;
+                    game.Set("current_level", 2);
+                    Choose(game, 0);
+                    CloseDialogs(game);
+                    game.Press(Keys.Escape);
+                    game.Idle();
+                    Choose(game, 1);
+                    Assert.Equal(level.GetLevel(2), level.levelNum);
                 }
                 finally
                 {
