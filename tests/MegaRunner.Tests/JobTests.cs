@@ -32,12 +32,15 @@ namespace MegaRunner.Tests
             game.Idle();
         }
 
-        // Intro -> Start Game -> Play the level at this entry of the level select, then Space
-        // through the dialog that greets the hero.
+        // Intro (when shown) -> Start Game -> Play the level at this entry of the level select,
+        // then Space through the dialog that greets the hero.
         static Level Play(Game1 game, int entry = 1)
         {
-            game.Press(Keys.Enter);
-            game.Idle();
+            if (game.intro)
+            {
+                game.Press(Keys.Enter);
+                game.Idle();
+            }
             Choose(game, 0);
             game.completed_levels = entry - 1;
             game.Set("current_level", entry);
@@ -440,11 +443,7 @@ namespace MegaRunner.Tests
                     Assert.True(Menu(game, "mainMenu").IsActive);
 
                     // List play after the editor restarts the list's level, not a file number.
-                    Choose(game, 0);
-                    game.completed_levels = 1;
-                    game.Set("current_level", 2);
-                    Choose(game, 0);
-                    CloseDialogs(game);
+                    Play(game, 2);
                     game.Press(Keys.Escape);
                     game.Idle();
                     Choose(game, 1);
