@@ -204,38 +204,38 @@ namespace MegaRunner
                         // X is the measured width of the text before the marker, so the glyph
                         // overlays the marker character. Each marker maps to a fixed glyph string
                         // drawn with the separate xfont.
-                        pos.X = position.X + font.MeasureString(p.Substring(0, n)).X*k_width;
-                        pos.Y = position.Y + i * font.LineSpacing*k_height;
+                        pos.X = position.X + font.MeasureString(p.Substring(0, n)).X*k_height*0.8f;
+                        pos.Y = position.Y + i * font.LineSpacing*k_height*0.8f;
                         buttons.Add(new xboxButtons("'", pos, k_width, k_height));
                     }
                     if (p.Substring(n, 1) == "#")
                     {
-                        pos.X = position.X + font.MeasureString(p.Substring(0, n)).X * k_width;
-                        pos.Y = position.Y + i * font.LineSpacing * k_height;
+                        pos.X = position.X + font.MeasureString(p.Substring(0, n)).X * k_height * 0.8f;
+                        pos.Y = position.Y + i * font.LineSpacing * k_height * 0.8f;
                         buttons.Add(new xboxButtons(")", pos, k_width, k_height));
                     }
                     if (p.Substring(n, 1) == "$")
                     {
-                        pos.X = position.X + font.MeasureString(p.Substring(0, n)).X * k_width;
-                        pos.Y = position.Y + i * font.LineSpacing * k_height;
+                        pos.X = position.X + font.MeasureString(p.Substring(0, n)).X * k_height * 0.8f;
+                        pos.Y = position.Y + i * font.LineSpacing * k_height * 0.8f;
                         buttons.Add(new xboxButtons("&", pos, k_width, k_height));
                     }
                     if (p.Substring(n, 1) == "%")
                     {
-                        pos.X = position.X + font.MeasureString(p.Substring(0, n)).X * k_width;
-                        pos.Y = position.Y + i * font.LineSpacing * k_height;
+                        pos.X = position.X + font.MeasureString(p.Substring(0, n)).X * k_height * 0.8f;
+                        pos.Y = position.Y + i * font.LineSpacing * k_height * 0.8f;
                         buttons.Add(new xboxButtons("(", pos, k_width, k_height));
                     }
                     if (p.Substring(n, 1) == "^")
                     {
-                        pos.X = position.X + font.MeasureString(p.Substring(0, n)).X * k_width;
-                        pos.Y = position.Y + i * font.LineSpacing * k_height;
+                        pos.X = position.X + font.MeasureString(p.Substring(0, n)).X * k_height * 0.8f;
+                        pos.Y = position.Y + i * font.LineSpacing * k_height * 0.8f;
                         buttons.Add(new xboxButtons(" ", pos, k_width, k_height));
                     }
                     if (p.Substring(n, 1) == "&")
                     {
-                        pos.X = position.X + font.MeasureString(p.Substring(0, n)).X * k_width;
-                        pos.Y = position.Y + i * font.LineSpacing * k_height;
+                        pos.X = position.X + font.MeasureString(p.Substring(0, n)).X * k_height * 0.8f;
+                        pos.Y = position.Y + i * font.LineSpacing * k_height * 0.8f;
                         buttons.Add(new xboxButtons(Convert.ToChar("\"").ToString(), pos, k_width, k_height));
                     }
                 }

@@ -210,6 +210,7 @@ namespace MegaRunner
                   pm.Cubum(obj.position, 10, 5, 0, 360, 20, 1, 2, 0.6f);
                   KillDecorAT(obj.position);
                   hero.kirkaCount--;
+                  i = blockList.IndexOf(obj);
                   blockList.RemoveAt(i--);
                   }
                }

@@ -133,43 +133,43 @@ namespace MegaRunner
                     {
                         // One character can match at most one branch, so each marker adds exactly
                         // one icon.
-                        button.X = position.X + font.MeasureString(f.Substring(0, l)).X * k_width;
-                        button.Y = position.Y + h * font.LineSpacing * k_height;
+                        button.X = position.X + font.MeasureString(f.Substring(0, l)).X * k_height * 0.8f;
+                        button.Y = position.Y + h * font.LineSpacing * k_height * 0.8f;
                         buttons.Add(new xboxButtons("'", button, k_width, k_height));
                     }
 
                     if (f.Substring(l, 1) == "#")
                     {
-                        button.X = position.X + font.MeasureString(f.Substring(0, l)).X * k_width;
-                        button.Y = position.Y + h * font.LineSpacing * k_height;
+                        button.X = position.X + font.MeasureString(f.Substring(0, l)).X * k_height * 0.8f;
+                        button.Y = position.Y + h * font.LineSpacing * k_height * 0.8f;
                         buttons.Add(new xboxButtons(")", button, k_width, k_height));
                     }
 
                     if (f.Substring(l, 1) == "$")
                     {
-                        button.X = position.X + font.MeasureString(f.Substring(0, l)).X * k_width;
-                        button.Y = position.Y + h * font.LineSpacing * k_height;
+                        button.X = position.X + font.MeasureString(f.Substring(0, l)).X * k_height * 0.8f;
+                        button.Y = position.Y + h * font.LineSpacing * k_height * 0.8f;
                         buttons.Add(new xboxButtons("&", button, k_width, k_height));
                     }
 
                     if (f.Substring(l, 1) == "%")
                     {
-                        button.X = position.X + font.MeasureString(f.Substring(0, l)).X * k_width;
-                        button.Y = position.Y + h * font.LineSpacing * k_height;
+                        button.X = position.X + font.MeasureString(f.Substring(0, l)).X * k_height * 0.8f;
+                        button.Y = position.Y + h * font.LineSpacing * k_height * 0.8f;
                         buttons.Add(new xboxButtons("(", button, k_width, k_height));
                     }
 
                     if (f.Substring(l, 1) == "^")
                     {
-                        button.X = position.X + font.MeasureString(f.Substring(0, l)).X * k_width;
-                        button.Y = position.Y + h * font.LineSpacing * k_height;
+                        button.X = position.X + font.MeasureString(f.Substring(0, l)).X * k_height * 0.8f;
+                        button.Y = position.Y + h * font.LineSpacing * k_height * 0.8f;
                         buttons.Add(new xboxButtons(" ", button, k_width, k_height));
                     }
 
                     if (f.Substring(l, 1) == "&")
                     {
-                        button.X = position.X + font.MeasureString(f.Substring(0, l)).X * k_width;
-                        button.Y = position.Y + h * font.LineSpacing * k_height;
+                        button.X = position.X + font.MeasureString(f.Substring(0, l)).X * k_height * 0.8f;
+                        button.Y = position.Y + h * font.LineSpacing * k_height * 0.8f;
                         buttons.Add(new xboxButtons(Convert.ToChar(34).ToString(), button, k_width, k_height));
                     }
                 }
@@ -231,8 +231,8 @@ namespace MegaRunner
             // cursor.
             if (drawHeight >= height)
             {
-                // Text is scaled by k_height only, and the icon positions use the same 0.8 factor
-                // only through the font measurement, not here.
+                // Text is scaled by k_height * 0.8, the factor GenerateButtons applies to its icon
+                // positions.
                 spriteBatch.DrawString(font, draw_text + "_", position, Color.Black, 0, Vector2.Zero, k_height * 0.8f, SpriteEffects.None, 1);
             }
             foreach(xboxButtons b in buttons)

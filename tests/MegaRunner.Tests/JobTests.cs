@@ -3,6 +3,7 @@ using System.IO;
 using System.IO.IsolatedStorage;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -189,6 +190,57 @@ namespace MegaRunner.Tests
                 game.completed_levels = 0;
                 game.LoadGame();
                 Assert.Equal(1, game.completed_levels);
+            });
+        }
+
+        [Fact]
+        public void XDigsTheBlockUnderTheHeroWithItsDecor()
+        {
+            GameHost.Run(game =>
+            {
+                Level level = Play(game);
+                List<Block> blocks = level.Get<List<Block>>("blockList");
+                Block decor = blocks.Find(b => b.blockType == Block.BlockType.Decor);
+                Block solid = blocks.Find(b => b.blockType == Block.BlockType.SolidBlock && b.position == decor.position);
+                // Stored decor first, as when the editor placed the decor before the block.
+                blocks.Remove(decor);
+                blocks.Insert(0, decor);
+                int count = blocks.Count;
+                level.hero.kirkaCount = 1;
+                level.hero.position = solid.position + new Vector3(0, 2, 0);
+                game.Press(Keys.X);
+                Assert.Equal(0, level.hero.kirkaCount);
+                Assert.Equal(count - 2, blocks.Count);
+                Assert.DoesNotContain(solid, blocks);
+                Assert.DoesNotContain(decor, blocks);
+            });
+        }
+
+        // A button glyph sits where the text, drawn at 0.8 * k_height, puts its marker.
+        [Fact]
+        public void DialogAndSignGlyphsSitOnTheirMarkers()
+        {
+            GameHost.Run(game =>
+            {
+                Level level = Play(game);
+                SpriteFont font = game.Get<SpriteFont>("spriteFont");
+                float scale = game.Get<float>("k_height") * 0.8f;
+                void GlyphOnMarker(object box)
+                {
+                    game.Idle(60);
+                    Vector2 at = box.Get<Vector2>("position");
+                    xboxButtons glyph = Assert.Single(box.Get<List<xboxButtons>>("buttons"));
+                    Assert.Equal(at.X + font.MeasureString("Press ").X * scale, glyph.position.X, 2);
+                    Assert.Equal(at.Y + font.LineSpacing * scale, glyph.position.Y, 2);
+                }
+                level.dialog_text = "One\nTwo\nPress @ to jump";
+                level.dialog_show = true;
+                GlyphOnMarker(game.Get<Dialog>("dialog"));
+                CloseDialogs(game);
+                Block sign = level.Get<List<Block>>("blockList").Find(b => b.blockType == Block.BlockType.Sign);
+                sign.text = level.dialog_text;
+                level.hero.position = sign.position;
+                GlyphOnMarker(game.Get<PopUp>("mainHint"));
             });
         }
 
