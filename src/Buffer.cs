@@ -71,7 +71,8 @@ namespace MegaRunner
 			if (listList.Count < MaxLists)
 				listList.Add(new Star(new Vector3(rnd.Next(-30, 30), rnd.Next(-16, 16), rnd.Next(-20, -4)), Vector3.One, rnd.Next(0, 360), rnd.Next(-1, 1), rnd.Next(1200, 1600)));
 
-			// Resize before the loop so each remaining object has a transform slot.
+			// Resize before the loop so each object has a transform slot, and after it to drop the
+			// slots of those that ran out.
 			System.Array.Resize<Matrix>(ref listTransforms, listList.Count);
 			for (int i = 0; i < listList.Count; i++)
 			{
@@ -86,6 +87,7 @@ namespace MegaRunner
 				if (listList[i].life_time < 0)
 					listList.RemoveAt(i--);
 			}
+			System.Array.Resize<Matrix>(ref listTransforms, listList.Count);
 		}
 
 		public void Draw(Camera camera)

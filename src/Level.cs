@@ -1839,9 +1839,8 @@ namespace MegaRunner
         public int GetBaseLevel(int lvl)
            {
            int r = 0;
-           // The last entry of the order is never matched. An unmatched level yields index 0,
-           // which counts as world 1.
-           for (int i = 0; i < levelsOrder.Count() - 1; i++)
+           // An unmatched level yields index 0, which counts as world 1.
+           for (int i = 0; i < levelsOrder.Count(); i++)
               {
               if (levelsOrder[i] == lvl) r = i;
               }

@@ -123,6 +123,10 @@ namespace MegaRunner
                 }
                 t++;
             }
+            for (int a = 0; a < advText.Count; a++)
+            {
+                spriteBatch.DrawString(font, advText[a], advPos[a] * new Vector2(k_width, k_height), new Color(advColor[a].R, advColor[a].G, advColor[a].B, alpha), 0, Vector2.Zero, k_height * 1.4f, SpriteEffects.None, 1);
+            }
         }
     }
 }

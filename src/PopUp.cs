@@ -102,7 +102,7 @@ namespace MegaRunner
 
             this.drawHeight = height;
             this.state = 1;
-            this.textCount = 0;
+            this.textCount = text.Length;
             this.draw_text = text;          
         }
 
