@@ -1780,6 +1780,7 @@ namespace MegaRunner
                         currentScreen = Screen.MainMenuScreen;
                         menuselect_s.Play(0.16f, 0, 0);
                         controllingPlayer = p;
+                        LoadGame();
                         startPressed = true;
                         PlayMusic("menu");
                         level.trial = levelShow.trial = trial;
@@ -2392,7 +2393,7 @@ namespace MegaRunner
                 }
                 if (now.IsKeyDown(Keys.Enter) && !pre.IsKeyDown(Keys.Enter))
                 {
-                    if (current_preset != 18)
+                    if (presetList[current_preset].number_in_meshlist != 18)
                     {
                         level.DeleteBlock(cursor.position);
                     }

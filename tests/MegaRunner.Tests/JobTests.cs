@@ -435,6 +435,12 @@ namespace MegaRunner.Tests
                     game.Press(Keys.NumPad0);
                     game.Press(Keys.Right);
                     game.Press(Keys.NumPad0);
+                    // Enter replaces the block under the cursor with preset 18, PikeDOWN (kind 10).
+                    for (int i = 1; i < 18; i++)
+                        game.Press(Keys.F4);
+                    game.Press(Keys.Enter);
+                    Assert.Equal(count + 2, blocks.Count);
+                    Assert.Equal(10, blocks[blocks.Count - 1].kind);
                     game.Press(Keys.F1);
                     game.Idle(5);
                     PopUp help = game.Get<PopUp>("editor_text_hint");
