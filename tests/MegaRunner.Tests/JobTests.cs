@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.IO.IsolatedStorage;
+using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
@@ -123,6 +124,16 @@ namespace MegaRunner.Tests
                 game.Press(Keys.Right);
                 game.Idle();
                 Assert.Equal(7, game.Get<int>("current_level"));
+                // The preview of a level with a skull nest drops the skulls and keeps every block.
+                game.Set("current_level", 3);
+                game.Press(Keys.Right);
+                game.Idle();
+                Level preview = game.Get<Level>("levelShow");
+                Assert.Equal(10, preview.levelNum);
+                int shown = preview.Get<List<Block>>("blockList").Count;
+                preview.LoadLevel(10);
+                int[] dropped = { 4, 5, 6, 15, 19, 20, 23, 28 };
+                Assert.Equal(preview.Get<List<Block>>("blockList").Count(b => !dropped.Contains(b.kind) && !(b.kind == 18 && b.id >= 254)), shown);
                 game.Set("current_level", 1);
                 game.Press(Keys.Right);
                 game.Idle();
