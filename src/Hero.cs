@@ -344,9 +344,9 @@ namespace MegaRunner
             {
                 if (OnGround || OnPlatform)
                 {
-                    // Step-up: when grounded and the cell two units above has a nonzero type, a
+                    // Step-up: when grounded and the cell two units above is not a solid block, a
                     // ledge up to 0.6 high is climbed instead of blocking.
-                    if ((int)level.GetBlockTypa(new Vector3(block.X, block.Y + 2, 0)) != 0 && velocity.Y <= 0.02 && (block.Y + 1.0f) - (position.Y - 0.81f) <= 0.6f && (block.Y + 1.0f) - (position.Y - 0.81f) > 0)
+                    if (level.GetBlockType(new Vector3(block.X, block.Y + 2, 0)) != Block.BlockType.SolidBlock && velocity.Y <= 0.02 && (block.Y + 1.0f) - (position.Y - 0.81f) <= 0.6f && (block.Y + 1.0f) - (position.Y - 0.81f) > 0)
                     {
                         position.Y += ((block.Y + 1.0f) - (position.Y - 0.81f));
                         return;

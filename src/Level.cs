@@ -107,7 +107,7 @@ namespace MegaRunner
            FillBlocksTypes();
            DecorateLevel();
            }
-        public int GetBlockType(Vector3 position)
+        public int GetBlockKind(Vector3 position)
            {
            foreach (Block obj in blockList)
               {
@@ -116,7 +116,7 @@ namespace MegaRunner
               }
            return -1;
            }
-        public Block.BlockType GetBlockTypa(Vector3 position)
+        public Block.BlockType GetBlockType(Vector3 position)
            {
            foreach (Block obj in blockList)
               {
