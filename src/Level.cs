@@ -604,9 +604,8 @@ namespace MegaRunner
                         }
 
 
-                    foreach (Block bbb in generatorsList)
+                    foreach (Block block in generatorsList)
                         {
-                        var block = bbb;
                         int add = 0;
                         // Spawn period: 250 frames for id below 10, 200 for id above 10, and 650
                         // for the fire and mega types. Id 10 gets 250.
@@ -1420,12 +1419,12 @@ namespace MegaRunner
                }
            }
 
-        public void MoveBlocks(Vector3 sdvig)
+        public void MoveBlocks(Vector3 offset)
            {
            foreach (Block obj in blockList)
               {
-              obj.position += sdvig;
-              obj.origin += sdvig;
+              obj.position += offset;
+              obj.origin += offset;
               }
            }
 
@@ -1764,12 +1763,12 @@ namespace MegaRunner
             DecorateLevel();
             }
 
-        public void DeleteBlock(Vector3 position, int kinda)
+        public void DeleteBlock(Vector3 position, int kind)
             {
             for (int i = 0; i < blockList.Count; i++)
                 {
                 Block block = blockList[i];
-                if ((block.position - position).Length() < 0.2 && block.kind==kinda)
+                if ((block.position - position).Length() < 0.2 && block.kind==kind)
                     {
                     blockList.RemoveAt(i--);
                     }
@@ -1826,7 +1825,7 @@ namespace MegaRunner
            else
                 return lvl;
            }
-        public int GetPervLevel(int lvl)
+        public int GetPrevLevel(int lvl)
            {
            // At position 0 the argument itself comes back, so callers cannot step before the first
            // entry.
@@ -1941,18 +1940,18 @@ namespace MegaRunner
                 size.X = bin.ReadSingle();
                 size.Y = bin.ReadSingle();
                 size.Z = bin.ReadSingle();
-                int kinda = bin.ReadByte();
-                int idd = bin.ReadByte();
+                int kind = bin.ReadByte();
+                int id = bin.ReadByte();
                 string text = "";
-                if (kinda == 18 || kinda == 29 || kinda == 30)
+                if (kind == 18 || kind == 29 || kind == 30)
                     {
                     text = bin.ReadString();
                     // A text-carrying block with id 255 holds the level name. BuildLevelForGame
                     // removes kind 18 blocks with that id, so the name never shows as a sign.
-                    if (idd == 255)
+                    if (id == 255)
                         level_name = text;
                     }
-                blockList.Add(new Block(position, size, kinda, idd, MeshList, text));
+                blockList.Add(new Block(position, size, kind, id, MeshList, text));
                 }
             bin.Close();
             // Types must be assigned before BuildLevelForGame, which sorts blocks by blockType as
