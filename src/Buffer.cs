@@ -55,44 +55,44 @@ namespace MegaRunner
 
 	class BackList
 	{
-		List<Star> listList = new List<Star>();
-		InstancedModel listMesh;
-		Matrix[] listTransforms;
+		List<Star> starList = new List<Star>();
+		InstancedModel starMesh;
+		Matrix[] starTransforms;
 		System.Random rnd = new System.Random();
-		int MaxLists = 10;
+		int MaxStars = 10;
 
-		public BackList(InstancedModel listMesh)
+		public BackList(InstancedModel starMesh)
 		{
-			this.listMesh = listMesh;
+			this.starMesh = starMesh;
 		}
 
 		public void Update(GameTime gameTime)
 		{
-			if (listList.Count < MaxLists)
-				listList.Add(new Star(new Vector3(rnd.Next(-30, 30), rnd.Next(-16, 16), rnd.Next(-20, -4)), Vector3.One, rnd.Next(0, 360), rnd.Next(-1, 1), rnd.Next(1200, 1600)));
+			if (starList.Count < MaxStars)
+				starList.Add(new Star(new Vector3(rnd.Next(-30, 30), rnd.Next(-16, 16), rnd.Next(-20, -4)), Vector3.One, rnd.Next(0, 360), rnd.Next(-1, 1), rnd.Next(1200, 1600)));
 
 			// Resize before the loop so each object has a transform slot, and after it to drop the
 			// slots of those that ran out.
-			System.Array.Resize<Matrix>(ref listTransforms, listList.Count);
-			for (int i = 0; i < listList.Count; i++)
+			System.Array.Resize<Matrix>(ref starTransforms, starList.Count);
+			for (int i = 0; i < starList.Count; i++)
 			{
-				listList[i].Update(gameTime);
+				starList[i].Update(gameTime);
 				// Drift 0.005 units per update toward the angle in degrees; at 90 it moves
 				// straight along +Y.
-				listList[i].position += new Vector3(0.005f * (float)System.Math.Cos(MathHelper.ToRadians(listList[i].angle)),
-				                                    0.005f * (float)System.Math.Sin(MathHelper.ToRadians(listList[i].angle)),
+				starList[i].position += new Vector3(0.005f * (float)System.Math.Cos(MathHelper.ToRadians(starList[i].angle)),
+				                                    0.005f * (float)System.Math.Sin(MathHelper.ToRadians(starList[i].angle)),
 				                                    0);
-				listTransforms[i] = Matrix.CreateScale(listList[i].scale) * Matrix.CreateTranslation(listList[i].position);
+				starTransforms[i] = Matrix.CreateScale(starList[i].scale) * Matrix.CreateTranslation(starList[i].position);
 
-				if (listList[i].life_time < 0)
-					listList.RemoveAt(i--);
+				if (starList[i].life_time < 0)
+					starList.RemoveAt(i--);
 			}
-			System.Array.Resize<Matrix>(ref listTransforms, listList.Count);
+			System.Array.Resize<Matrix>(ref starTransforms, starList.Count);
 		}
 
 		public void Draw(Camera camera)
 		{
-			listMesh.DrawInstances(listTransforms, camera.view, camera.projection);
+			starMesh.DrawInstances(starTransforms, camera.view, camera.projection);
 		}
 	}
 }
