@@ -47,7 +47,7 @@ namespace MegaRunner
         {
             // Rounds the fractional frame to the nearest whole frame; for example, 2.6 shows frame
             // 3.
-            Model frameMesh = frameList[(int)System.Math.Round((double)currentFrame)];
+            Model frameMesh = frameList[(int)System.Math.Round(currentFrame)];
             Matrix[] transforms = new Matrix[frameMesh.Bones.Count];
             frameMesh.CopyAbsoluteBoneTransformsTo(transforms);
             foreach (ModelMesh m in frameMesh.Meshes)
@@ -71,7 +71,7 @@ namespace MegaRunner
         }
         public void Draw(Camera camera, Vector3 position, Vector3 scale, Matrix rotation)
         {
-            Model frameMesh = frameList[(int)System.Math.Round((double)currentFrame)];
+            Model frameMesh = frameList[(int)System.Math.Round(currentFrame)];
             Matrix[] transforms = new Matrix[frameMesh.Bones.Count];
             frameMesh.CopyAbsoluteBoneTransformsTo(transforms);
             foreach (ModelMesh m in frameMesh.Meshes)
@@ -91,9 +91,9 @@ namespace MegaRunner
                 m.Draw();
             }
         }
-        public void Draw(Camera camera, Vector3 position, Matrix rotation, Texture2D heroskin2)
+        public void Draw(Camera camera, Vector3 position, Matrix rotation, Texture2D skin)
         {
-            Model frameMesh = frameList[(int)System.Math.Round((double)currentFrame)];
+            Model frameMesh = frameList[(int)System.Math.Round(currentFrame)];
             Matrix[] transforms = new Matrix[frameMesh.Bones.Count];
             frameMesh.CopyAbsoluteBoneTransformsTo(transforms);
             foreach (ModelMesh m in frameMesh.Meshes)
@@ -103,7 +103,7 @@ namespace MegaRunner
                     // Swaps in the given skin texture, which stays on the shared effect for any
                     // later draw of the same model.
                     effect.TextureEnabled = true;
-                    effect.Texture = heroskin2;
+                    effect.Texture = skin;
                     effect.LightingEnabled = true;
                     effect.AmbientLightColor = new Vector3(0.75f, 0.75f, 0.75f);
                     effect.DirectionalLight0.Enabled = true;
@@ -117,9 +117,9 @@ namespace MegaRunner
                 m.Draw();
             }
         }
-        public void Draw(Camera camera, Vector3 position, Matrix rotation, Texture2D heroskin2, float scale_count)
+        public void Draw(Camera camera, Vector3 position, Matrix rotation, Texture2D skin, float scale_count)
         {
-            Model frameMesh = frameList[(int)System.Math.Round((double)currentFrame)];
+            Model frameMesh = frameList[(int)System.Math.Round(currentFrame)];
             Matrix[] transforms = new Matrix[frameMesh.Bones.Count];
             frameMesh.CopyAbsoluteBoneTransformsTo(transforms);
             foreach (ModelMesh m in frameMesh.Meshes)
@@ -127,7 +127,7 @@ namespace MegaRunner
                 foreach (BasicEffect effect in m.Effects)
                 {
                     effect.TextureEnabled = true;
-                    effect.Texture = heroskin2;
+                    effect.Texture = skin;
                     effect.LightingEnabled = true;
                     effect.AmbientLightColor = new Vector3(0.75f, 0.75f, 0.75f);
                     effect.DirectionalLight0.Enabled = true;
@@ -138,7 +138,7 @@ namespace MegaRunner
                     effect.Projection = camera.projection;
                     // scale_count is a percentage for X and Z while Y stays at 0.5; for example,
                     // 50 gives 0.5 on all axes and 100 gives double width.
-                    effect.World = rotation * Matrix.CreateScale(new Vector3(((float)scale_count) * 0.01f, 0.5f, ((float)scale_count) * 0.01f)) * transforms[m.ParentBone.Index] * Matrix.CreateTranslation(position);
+                    effect.World = rotation * Matrix.CreateScale(new Vector3(scale_count * 0.01f, 0.5f, scale_count * 0.01f)) * transforms[m.ParentBone.Index] * Matrix.CreateTranslation(position);
                 }
                 m.Draw();
             }
