@@ -1892,11 +1892,11 @@ namespace MegaRunner
             spriteBatch.Begin();
             Rectangle safeRectangle = graphics.GraphicsDevice.Viewport.TitleSafeArea;
             
-            spriteBatch.Draw(logo, new Rectangle((int)((320) * k_width), (int)((-200) * k_height), (int)(640 * k_width), (int)(640 * k_height)), Color.White);
+            spriteBatch.Draw(logo, new Rectangle((int)(320 * k_width), (int)(-200 * k_height), (int)(640 * k_width), (int)(640 * k_height)), Color.White);
             if (pushStartCount%10 != 0)
             {
-                spriteBatch.DrawString(spriteFont, "Press Enter To Start", new Vector2((float)(500) * k_width, (float)(380) * k_height), Color.YellowGreen, 0, Vector2.Zero, k_width, SpriteEffects.None, 1);
-                spriteBatch.DrawString(spriteFont, "Push START on XBOX controller", new Vector2((float)(420) * k_width, (float)(420) * k_height), Color.YellowGreen, 0, Vector2.Zero, k_width, SpriteEffects.None, 1);
+                spriteBatch.DrawString(spriteFont, "Press Enter To Start", new Vector2(500 * k_width, 380 * k_height), Color.YellowGreen, 0, Vector2.Zero, k_width, SpriteEffects.None, 1);
+                spriteBatch.DrawString(spriteFont, "Push START on XBOX controller", new Vector2(420 * k_width, 420 * k_height), Color.YellowGreen, 0, Vector2.Zero, k_width, SpriteEffects.None, 1);
             }
 
             spriteBatch.End();
@@ -2091,7 +2091,7 @@ namespace MegaRunner
             if (currentScreen == Screen.MainMenuScreen)
             {
                 spriteBatch.DrawString(spriteFont, "www.studio.example", new Vector2(5 * k_width, 700 * k_height), Color.White, 0, Vector2.Zero, k_height*0.5f, SpriteEffects.None, 1);
-                spriteBatch.Draw(logo, new Rectangle((int)((384) * k_width), (int)((-100) * k_height), (int)(512 * k_width), (int)(512 * k_width)), Color.White);
+                spriteBatch.Draw(logo, new Rectangle((int)(384 * k_width), (int)(-100 * k_height), (int)(512 * k_width), (int)(512 * k_width)), Color.White);
 
                 mainMenu.Draw(spriteBatch, spriteFont, k_height, k_width);
 
@@ -2113,7 +2113,7 @@ namespace MegaRunner
 
                 if (selectLevelMenu.IsActive)
                 {
-                    spriteBatch.DrawString(spriteFont, "Use Cursor keys to select a level", new Vector2((float)(350) * k_width, (float)(560) * k_height), Color.White, 0, Vector2.Zero, k_width*1.2f, SpriteEffects.None, 1);
+                    spriteBatch.DrawString(spriteFont, "Use Cursor keys to select a level", new Vector2(350 * k_width, 560 * k_height), Color.White, 0, Vector2.Zero, k_width*1.2f, SpriteEffects.None, 1);
                 }
             }
             if (optionsMenu.IsActive)
@@ -2124,20 +2124,20 @@ namespace MegaRunner
                 spriteBatch.Draw(pixel, new Rectangle((int)(650 * k_width), (int)(345 * k_height), (int)(400 * k_width), (int)(40 * k_height)), Color.White);
                 spriteBatch.Draw(pixel, new Rectangle((int)(655 * k_width), (int)(350 * k_height), (int)(390 * GlobalMusicVolume * k_width), (int)(30 * k_height)), Color.Lime);
 
-                spriteBatch.DrawString(spriteFont, graphics.PreferredBackBufferWidth.ToString() + "x" + graphics.PreferredBackBufferHeight.ToString(), new Vector2((float)(650) * k_width, (float)(380) * k_height), Color.Gold, 0, Vector2.Zero, k_width*2.0f, SpriteEffects.None, 1);
+                spriteBatch.DrawString(spriteFont, graphics.PreferredBackBufferWidth.ToString() + "x" + graphics.PreferredBackBufferHeight.ToString(), new Vector2(650 * k_width, 380 * k_height), Color.Gold, 0, Vector2.Zero, k_width*2.0f, SpriteEffects.None, 1);
                 if (graphics.IsFullScreen)
                 {
-                    spriteBatch.DrawString(spriteFont, "Yes", new Vector2((float)(650) * k_width, (float)(430) * k_height), Color.LimeGreen, 0, Vector2.Zero, k_width*2.0f, SpriteEffects.None, 1);
+                    spriteBatch.DrawString(spriteFont, "Yes", new Vector2(650 * k_width, 430 * k_height), Color.LimeGreen, 0, Vector2.Zero, k_width*2.0f, SpriteEffects.None, 1);
                 }
                 else
                 {
-                    spriteBatch.DrawString(spriteFont, "No", new Vector2((float)(650) * k_width, (float)(430) * k_height), Color.Lavender, 0, Vector2.Zero, k_width*2.0f, SpriteEffects.None, 1);
+                    spriteBatch.DrawString(spriteFont, "No", new Vector2(650 * k_width, 430 * k_height), Color.Lavender, 0, Vector2.Zero, k_width*2.0f, SpriteEffects.None, 1);
                 }
             }
             if (creditsMenu.IsActive)
             {
-                spriteBatch.DrawString(spriteFont, "Game By Alex Morrow", new Vector2((float)(320) * k_width, (float)(280) * k_height), Color.LimeGreen, 0, Vector2.Zero, k_width * 2.0f, SpriteEffects.None, 1);
-                spriteBatch.DrawString(spriteFont, "Music By Sam Fielding", new Vector2((float)(320) * k_width, (float)(340) * k_height), Color.Lime, 0, Vector2.Zero, k_width * 2.0f, SpriteEffects.None, 1);
+                spriteBatch.DrawString(spriteFont, "Game By Alex Morrow", new Vector2(320 * k_width, 280 * k_height), Color.LimeGreen, 0, Vector2.Zero, k_width * 2.0f, SpriteEffects.None, 1);
+                spriteBatch.DrawString(spriteFont, "Music By Sam Fielding", new Vector2(320 * k_width, 340 * k_height), Color.Lime, 0, Vector2.Zero, k_width * 2.0f, SpriteEffects.None, 1);
             }
             if (currentScreen == Screen.GameplayScreen)
             {
@@ -2145,12 +2145,12 @@ namespace MegaRunner
             }
             if (enterKey)
             {
-                spriteBatch.DrawString(spriteFont, "Please Enter Your License Key", new Vector2((float)(290) * k_width, (float)(360) * k_height), Color.White, 0, Vector2.Zero, k_width * 1.8f, SpriteEffects.None, 1);
-                spriteBatch.DrawString(spriteFont, licenseKey, new Vector2((float)(540) * k_width, (float)(400) * k_height), Color.YellowGreen, 0, Vector2.Zero, k_width * 1.8f, SpriteEffects.None, 1);
+                spriteBatch.DrawString(spriteFont, "Please Enter Your License Key", new Vector2(290 * k_width, 360 * k_height), Color.White, 0, Vector2.Zero, k_width * 1.8f, SpriteEffects.None, 1);
+                spriteBatch.DrawString(spriteFont, licenseKey, new Vector2(540 * k_width, 400 * k_height), Color.YellowGreen, 0, Vector2.Zero, k_width * 1.8f, SpriteEffects.None, 1);
                 
                 if (!trial)
                 {
-                    spriteBatch.DrawString(spriteFont, "License Key Accepted", new Vector2((float)(470) * k_width, (float)(440) * k_height), Color.Gold, 0, Vector2.Zero, k_width * 1.4f, SpriteEffects.None, 1);
+                    spriteBatch.DrawString(spriteFont, "License Key Accepted", new Vector2(470 * k_width, 440 * k_height), Color.Gold, 0, Vector2.Zero, k_width * 1.4f, SpriteEffects.None, 1);
                 }
             }
             if (currentScreen == Screen.GameplayScreen)
@@ -2207,7 +2207,7 @@ namespace MegaRunner
             {
                 spriteBatch.Draw(lastScreen, new Rectangle(0, 0, width, height), Color.Gray);
 
-                spriteBatch.DrawString(spriteFont, "GamePad Disconnected", new Vector2((float)(320) * k_width, (float)(380) * k_height), Color.YellowGreen, 0, Vector2.Zero, k_width * 2.0f, SpriteEffects.None, 1);
+                spriteBatch.DrawString(spriteFont, "GamePad Disconnected", new Vector2(320 * k_width, 380 * k_height), Color.YellowGreen, 0, Vector2.Zero, k_width * 2.0f, SpriteEffects.None, 1);
             }
             else
             {
@@ -2223,10 +2223,10 @@ namespace MegaRunner
             foreach (BumFX f in level.fxList)
             {
 
-                bumEffect.Parameters["width"].SetValue((float)(Math.Sin(f.alphaFrame)) * f.size);
+                bumEffect.Parameters["width"].SetValue((float)Math.Sin(f.alphaFrame) * f.size);
                 bumEffect.Parameters["mag"].SetValue(2f - (float)f.alphaFrame * 2f);
-                bumEffect.Parameters["xcenter"].SetValue((float)f.position.X / width);
-                bumEffect.Parameters["ycenter"].SetValue((float)f.position.Y / height);
+                bumEffect.Parameters["xcenter"].SetValue(f.position.X / width);
+                bumEffect.Parameters["ycenter"].SetValue(f.position.Y / height);
 
                 spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.NonPremultiplied, null, null, null, bumEffect);
                 spriteBatch.Draw(lastScreen, new Rectangle(0, 0, width, height), new Color(255f, 255f, 255f, 0));

@@ -105,8 +105,8 @@ namespace MegaRunner
                     // Horizontal speed is damped by 0.7 per frame while alive, e.g. 1.0 -> 0.7 ->
                     // 0.49.
                     if (!dead) velocity.X *= 0.7f;
-                    mesh.speed = (float)Math.Abs(velocity.X) * 2;
-                    mesh_rope.speed = (float)Math.Abs(velocity.X) * 1.2f;
+                    mesh.speed = Math.Abs(velocity.X) * 2;
+                    mesh_rope.speed = Math.Abs(velocity.X) * 1.2f;
                     // A dead hero is no longer damped: speed grows 2% per frame and gravity keeps
                     // falling, so the body flies off.
                     if (dead) { velocity.X *= 1.02f; gravity -= 0.005f; }
@@ -118,7 +118,7 @@ namespace MegaRunner
                     if (jump_count > 0)
                     {
                         jump_count--;
-                        velocity.Y += (float)jump_count * 0.022f;
+                        velocity.Y += jump_count * 0.022f;
                     }
                     // Kept before CheckLest so the frame on which the hero enters a ladder can be
                     // detected.
@@ -176,7 +176,7 @@ namespace MegaRunner
 
                     if (!dead) CheckDead();
 
-                    mesh_lest.speed = (float)Math.Abs(lest_speed);
+                    mesh_lest.speed = Math.Abs(lest_speed);
 
                     // Later checks override earlier ones: platform beats grip, grip beats rope,
                     // and standing still (|velocity.X| < 0.05 on the ground) beats everything.

@@ -655,7 +655,7 @@ namespace MegaRunner
                             // projected into the viewport.
                             Viewport viewport = level_graphicsDevice.Viewport;
                             Vector3 v1 = viewport.Project(obj.position, level_camera.projection, level_camera.view, Matrix.Identity);
-                            fxList.Add(new BumFX(new Vector2((float)v1.X, (float)v1.Y), 0.2f));
+                            fxList.Add(new BumFX(new Vector2(v1.X, v1.Y), 0.2f));
                             BumBum(obj.position, 4);
                             if ((hero.position - obj.position).Length() < 4)
                                 hero.Kill();
@@ -723,7 +723,7 @@ namespace MegaRunner
                               {
                               Viewport viewport = level_graphicsDevice.Viewport;
                               Vector3 v1 = viewport.Project(shot.position, level_camera.projection, level_camera.view, Matrix.Identity);
-                              fxList.Add(new BumFX(new Vector2((float)v1.X, (float)v1.Y), 0.01f));
+                              fxList.Add(new BumFX(new Vector2(v1.X, v1.Y), 0.01f));
                               }
 
                             shotsList.RemoveAt(i--);
@@ -781,7 +781,7 @@ namespace MegaRunner
                                     pm.Cubum(block.position + new Vector3(0, -0.5f, 0), 20, 0, 0, 360, 20, 2, 4, 0.4f);
                                     Viewport viewport = level_graphicsDevice.Viewport;
                                     Vector3 v1 = viewport.Project(block.position, level_camera.projection, level_camera.view, Matrix.Identity);
-                                    fxList.Add(new BumFX(new Vector2((float)v1.X, (float)v1.Y), 0.2f));
+                                    fxList.Add(new BumFX(new Vector2(v1.X, v1.Y), 0.2f));
                                     if ((hero.position - block.position).Length() < 4)
                                         hero.Kill();
 
@@ -836,9 +836,9 @@ namespace MegaRunner
                                             // The flyer re-aims every 8 frames, so it curves
                                             // toward the hero instead of tracking exactly.
                                             if (block.count % 8 == 0) block.moveangle =DetectDirectionAngle(block.origin, hero.origin);
-                                            float angleA=DetectDirectionAngle(block.position, hero.position);
-                                            pm.Cubum(block.position, 1, 1, 180+(int)angleA-25, 180+(int)angleA+25, 20, 1, 1, 0.4f);
-                                            pm.Cubum(block.position, 1, 0, 180+(int)angleA-15, 180+(int)angleA+15, 20, 1, 2, 0.35f);
+                                            int angleA=DetectDirectionAngle(block.position, hero.position);
+                                            pm.Cubum(block.position, 1, 1, 180+angleA-25, 180+angleA+25, 20, 1, 1, 0.4f);
+                                            pm.Cubum(block.position, 1, 0, 180+angleA-15, 180+angleA+15, 20, 1, 2, 0.35f);
                                             }
                                             block.origin += 0.1f * new Vector3((float)Math.Cos(MathHelper.ToRadians(block.moveangle)), (float)Math.Sin(MathHelper.ToRadians(block.moveangle)), 0);
                                             if (!hero.dead)
@@ -853,7 +853,7 @@ namespace MegaRunner
                                                 {
                                                     Viewport viewport = level_graphicsDevice.Viewport;
                                                     Vector3 v1 = viewport.Project(block.position, level_camera.projection, level_camera.view, Matrix.Identity);
-                                                    fxList.Add(new BumFX(new Vector2((float)v1.X, (float)v1.Y), 0.01f));
+                                                    fxList.Add(new BumFX(new Vector2(v1.X, v1.Y), 0.01f));
                                                     pm.Cubum(block.position, 8, 1, 0, 360, 20, 1, 2);
                                                     blockList.RemoveAt(i--);
                                                  }
@@ -861,7 +861,7 @@ namespace MegaRunner
 
                                      if (block.blockType == Block.BlockType.SmallMegaEnemy)
                                         {
-                                        float angleA = DetectDirectionAngle(block.position, hero.position);
+                                        int angleA = DetectDirectionAngle(block.position, hero.position);
                                         if (!block.atack) block.moveangle = DetectDirectionAngle(block.origin, hero.origin);
                                         // The mega flyer first lines up vertically with the hero.
                                         // Once within 0.5 on Y, it commits to a horizontal charge
@@ -881,8 +881,8 @@ namespace MegaRunner
                                         if (block.count % 4 == 0 && block.count > 0)
                                             {
 
-                                            pm.Cubum(block.position, 1, 1, 180 + (int)angleA - 25, 180 + (int)angleA + 25, 20, 1, 1, 0.4f);
-                                            pm.Cubum(block.position, 1, 0, 180 + (int)angleA - 15, 180 + (int)angleA + 15, 20, 1, 2, 0.35f);
+                                            pm.Cubum(block.position, 1, 1, 180 + angleA - 25, 180 + angleA + 25, 20, 1, 1, 0.4f);
+                                            pm.Cubum(block.position, 1, 0, 180 + angleA - 15, 180 + angleA + 15, 20, 1, 2, 0.35f);
                                             }
                                         block.origin += 0.1f * new Vector3((float)Math.Cos(MathHelper.ToRadians(block.moveangle)), (float)Math.Sin(MathHelper.ToRadians(block.moveangle)), 0);
                                         if (block.atack)
@@ -900,7 +900,7 @@ namespace MegaRunner
                                             {
                                             Viewport viewport = level_graphicsDevice.Viewport;
                                             Vector3 v1 = viewport.Project(block.position, level_camera.projection, level_camera.view, Matrix.Identity);
-                                            fxList.Add(new BumFX(new Vector2((float)v1.X, (float)v1.Y), 0.01f));
+                                            fxList.Add(new BumFX(new Vector2(v1.X, v1.Y), 0.01f));
                                             pm.Cubum(block.position, 8, 1, 0, 360, 20, 1, 2);
                                             blockList.RemoveAt(i--);
                                             }
@@ -965,7 +965,7 @@ namespace MegaRunner
                                                             {
                                                                 Viewport viewport = level_graphicsDevice.Viewport;
                                                                 Vector3 v1 = viewport.Project(block.position, level_camera.projection, level_camera.view, Matrix.Identity);
-                                                                fxList.Add(new BumFX(new Vector2((float)v1.X, (float)v1.Y), 0.01f));
+                                                                fxList.Add(new BumFX(new Vector2(v1.X, v1.Y), 0.01f));
                                                                 pm.Cubum(block.position, 8, 1, 0, 360, 20, 1, 2);
                                                                 blockList.RemoveAt(i--);
                                                                 }
