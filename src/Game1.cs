@@ -220,8 +220,6 @@ namespace MegaRunner
             optionsMenu.AddItem("Apply Resolution");
             optionsMenu.AddItem("Back");
 
-            PresentationParameters pp = GraphicsDevice.PresentationParameters;
-            SurfaceFormat format = pp.BackBufferFormat;
 
 
             rTrg = new RenderTarget2D(GraphicsDevice, width, height, false, SurfaceFormat.Color, DepthFormat.Depth24Stencil8);
@@ -1828,7 +1826,6 @@ namespace MegaRunner
 
         protected override void Update(GameTime gameTime)
         {
-            float dt = (float)gameTime.ElapsedGameTime.TotalSeconds;
             for (int i = 0; i < Fades.Count; i++)
             {
                 ScreenFade f = Fades[i];
@@ -1890,7 +1887,6 @@ namespace MegaRunner
 
             
             spriteBatch.Begin();
-            Rectangle safeRectangle = graphics.GraphicsDevice.Viewport.TitleSafeArea;
             
             spriteBatch.Draw(logo, new Rectangle((int)(320 * k_width), (int)(-200 * k_height), (int)(640 * k_width), (int)(640 * k_height)), Color.White);
             if (pushStartCount%10 != 0)
@@ -1952,7 +1948,6 @@ namespace MegaRunner
                 spriteBatch.Draw(sky3, new Rectangle(0, 0, width, height), Color.White);
             
             //Drawing Rect
-            Rectangle safeRectangle = graphics.GraphicsDevice.Viewport.TitleSafeArea;
 
             if (editor)
                 spriteBatch.Draw(pixel, new Rectangle(128, 72, 1024, 576), new Color(25f, 25f, 25f, 0.2f));

@@ -409,8 +409,7 @@ namespace MegaRunner
            }
         public int DetectDirectionAngle(Vector3 source, Vector3 dest)
            {
-           int angle = (int)MathHelper.ToDegrees((float)Math.Atan2(dest.Y - source.Y, dest.X - source.X));
-           return angle;
+           return (int)MathHelper.ToDegrees((float)Math.Atan2(dest.Y - source.Y, dest.X - source.X));
            }
         /// <summary>
         /// Returns the position of wp among the waypoints sharing its id, counted in list order, or
@@ -1922,10 +1921,10 @@ namespace MegaRunner
                 }
             else
                 {
-                float x=bin.ReadSingle();
-                float y=bin.ReadSingle();
-                float z=bin.ReadSingle();
-                byte b = bin.ReadByte();
+                bin.ReadSingle();
+                bin.ReadSingle();
+                bin.ReadSingle();
+                bin.ReadByte();
                 }
             // The count is a float. The loop compares an int against it, so it runs ceiling(count)
             // times.

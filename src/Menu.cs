@@ -110,7 +110,6 @@ namespace MegaRunner
             // Positions are in unscaled units multiplied per axis by the screen factors. Items are
             // 50 scaled units apart and the header sits one step above the first item.
             spriteBatch.DrawString(font, header, draw_position * new Vector2(k_width, k_height)+new Vector2(0,-50*k_height), new Color(Color.Lime.R, Color.Lime.G, Color.Lime.B, alpha), 0, Vector2.Zero, k_height * 1.4f, SpriteEffects.None, 1);
-            t = 0;
             foreach (string p in Items)
             {
                 if (selected_index == t)

@@ -251,7 +251,6 @@ namespace MegaRunner
             string line = string.Empty;
             string returnString = string.Empty;
             string[] wordArray = text.Split(' ');
-            int w = 0;
 
             foreach (string word in wordArray)
             {
@@ -259,7 +258,6 @@ namespace MegaRunner
                 {
                     returnString = returnString + line + '\n';
                     line = string.Empty;
-                    w++;
                 }
 
                 line = line + word + ' ';

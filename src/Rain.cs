@@ -49,7 +49,7 @@ namespace MegaRunner
                 Vector3 pos = rainDropsList[i];
                 // Moves 0.5 per frame along 250 degrees, about (-0.17, -0.47). The transform uses
                 // the position from before this move.
-                rainDropsList[i] += new Vector3((float)(0.5f * Math.Cos(MathHelper.ToRadians(250))), (float)(0.5f * Math.Sin(MathHelper.ToRadians(250))), 0f); ;
+                rainDropsList[i] += new Vector3((float)(0.5f * Math.Cos(MathHelper.ToRadians(250))), (float)(0.5f * Math.Sin(MathHelper.ToRadians(250))), 0f);
                 // Random length 0.1 or 0.2, tilted -20 degrees.
                 rainTransforms[i] = Matrix.CreateScale(0.01f, 0.1f * rnd.Next(1, 3), 0.01f) * Matrix.CreateRotationZ(MathHelper.ToRadians(-20)) * Matrix.CreateTranslation(pos);
             }
