@@ -628,8 +628,8 @@ namespace MegaRunner
 
             fileOut.Write((byte)completed_levels);
             fileOut.Write((byte)current_level);
-            fileOut.Write((float)GlobalSoundVolume);
-            fileOut.Write((float)GlobalMusicVolume);
+            fileOut.Write(GlobalSoundVolume);
+            fileOut.Write(GlobalMusicVolume);
 
             fileOut.Close();
         }

@@ -1782,13 +1782,13 @@ namespace MegaRunner
             // tags or lengths.
             BinaryWriter bin = new BinaryWriter(File.Open(Path.Combine("Content/levels/level" + num + ".lvl"), FileMode.Create));
 
-            bin.Write((float)camera_distance);
+            bin.Write(camera_distance);
             bin.Write((byte)has_horizontal);
             bin.Write((byte)has_vertical);
 
-            bin.Write((float)hero.position.X);
-            bin.Write((float)hero.position.Y);
-            bin.Write((float)hero.position.Z);
+            bin.Write(hero.position.X);
+            bin.Write(hero.position.Y);
+            bin.Write(hero.position.Z);
             
             bin.Write((byte)this.hero.type);
             
@@ -1797,12 +1797,12 @@ namespace MegaRunner
             bin.Write((float)blockList.Count);
             foreach (Block block in blockList)
                 {
-                bin.Write((float)block.position.X);
-                bin.Write((float)block.position.Y);
-                bin.Write((float)block.position.Z);
-                bin.Write((float)block.scale.X);
-                bin.Write((float)block.scale.Y);
-                bin.Write((float)block.scale.Z);
+                bin.Write(block.position.X);
+                bin.Write(block.position.Y);
+                bin.Write(block.position.Z);
+                bin.Write(block.scale.X);
+                bin.Write(block.scale.Y);
+                bin.Write(block.scale.Z);
                 // Kind and id are narrowed to one byte each. Values above 255 wrap when saved.
                 bin.Write((byte)block.kind);
                 bin.Write((byte)block.id);
