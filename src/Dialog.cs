@@ -176,7 +176,7 @@ namespace MegaRunner
                 spriteBatch.DrawString(font, draw_text, position, Color.Black, 0, Vector2.Zero, k_height*0.8f, SpriteEffects.None, 1);
                 if (show_button && state == 1 && draw_height == height)
                 {
-                    spriteBatch.DrawString(font, "Space", new Vector2(position.X + width - 78 * k_width, position.Y + draw_height - 28 * k_height), Color.DarkBlue, 0, new Vector2(0,0), 0.65f*k_height, SpriteEffects.None, 1);
+                    spriteBatch.DrawString(font, "Space", new Vector2(position.X + width - 78 * k_width, position.Y + draw_height - 28 * k_height), Color.DarkBlue, 0, Vector2.Zero, 0.65f*k_height, SpriteEffects.None, 1);
                 }
             }
             // Button glyphs are drawn even when the dialog is inactive; they disappear only
@@ -265,11 +265,11 @@ namespace MegaRunner
             // These two glyphs are drawn smaller and shifted left and down, unlike the others.
             if (text == " " || text == Convert.ToChar("\"").ToString())
             {
-                spriteBatch.DrawString(font, text, position + new Vector2(-5 * k_width, 5 * k_height), Color.White, 0, new Vector2(0, 0), 0.25f * k_height, SpriteEffects.None, 1);
+                spriteBatch.DrawString(font, text, position + new Vector2(-5 * k_width, 5 * k_height), Color.White, 0, Vector2.Zero, 0.25f * k_height, SpriteEffects.None, 1);
             }
             else
             {
-                spriteBatch.DrawString(font, text, position, Color.White, 0, new Vector2(0, 0), 0.35f * k_height, SpriteEffects.None, 1);
+                spriteBatch.DrawString(font, text, position, Color.White, 0, Vector2.Zero, 0.35f * k_height, SpriteEffects.None, 1);
             }
         }
     }

@@ -49,7 +49,7 @@ namespace MegaRunner
         bool PreGlobalPause = false;
         bool GamePadDisconected = false;
 
-        PlayerIndex controllingPlayer = new PlayerIndex();
+        PlayerIndex controllingPlayer = PlayerIndex.One;
 
         Texture2D logo;
         Texture2D sky1, sky2, sky3;
@@ -400,7 +400,7 @@ namespace MegaRunner
             pm.AddPartMesh(new InstancedModel(Content.Load<Model>("models\\instancing\\parts\\part4")), graphics.GraphicsDevice);
             pm.AddPartMesh(new InstancedModel(Content.Load<Model>("models\\instancing\\parts\\part5")), graphics.GraphicsDevice);
             pm.AddPartMesh(new InstancedModel(Content.Load<Model>("models\\instancing\\parts\\block1")), graphics.GraphicsDevice);
-            cursor = new Block(new Vector3(0, 0, 0), new Vector3(0.65f, 0.65f, 0.4f), 6, 0, MeshList);
+            cursor = new Block(Vector3.Zero, new Vector3(0.65f, 0.65f, 0.4f), 6, 0, MeshList);
             level = new Level(MeshList, InstancedMeshList, editor, heroskin, heroskin2, heroskin3, false);
             level.pm = pm;
             level.NPCMesh = new FrameModel(0.12f);
@@ -449,9 +449,9 @@ namespace MegaRunner
             levelStars = new BackList(InstancedMeshList[47]);
 
             Viewport viewport = graphics.GraphicsDevice.Viewport;
-            camera = new Camera((float)viewport.Width / (float)viewport.Height, new Vector3(0, 0, 0f));
-            camera_editor = new Camera((float)viewport.Width / (float)viewport.Height, new Vector3(0, 0f, 0f));
-            camera_preview = new Camera((float)viewport.Width / (float)viewport.Height, new Vector3(0, 0f, 0f));
+            camera = new Camera((float)viewport.Width / (float)viewport.Height, Vector3.Zero);
+            camera_editor = new Camera((float)viewport.Width / (float)viewport.Height, Vector3.Zero);
+            camera_preview = new Camera((float)viewport.Width / (float)viewport.Height, Vector3.Zero);
             camera_preview.position = new Vector3(0, 0, 70f);
 
             teleport_s = Content.Load<SoundEffect>("sounds\\teleport");
@@ -485,9 +485,9 @@ namespace MegaRunner
             level.footstepInstance.IsLooped = true;
             levelShow.footstepInstance = level.footstepInstance;
 
-            center_v = new Block(new Vector3(0, 0, 0), new Vector3(0.2f, 100f, 0.01f), 6, 0, MeshList);
+            center_v = new Block(Vector3.Zero, new Vector3(0.2f, 100f, 0.01f), 6, 0, MeshList);
             center_v.mesh = Content.Load<Model>("models\\alphabox");
-            center_h = new Block(new Vector3(0, 0, 0), new Vector3(100f, 0.2f, 0.01f), 6, 0, MeshList);
+            center_h = new Block(Vector3.Zero, new Vector3(100f, 0.2f, 0.01f), 6, 0, MeshList);
             center_h.mesh = Content.Load<Model>("models\\alphabox");
 
             now = Keyboard.GetState();
@@ -1770,7 +1770,7 @@ namespace MegaRunner
             levelStars.Update(gameTime);
             if (startPressed == false)
             {
-                for (PlayerIndex p = 0; (int)p <= 3; p++)
+                for (PlayerIndex p = PlayerIndex.One; p <= PlayerIndex.Four; p++)
                 {
                     if (GamePad.GetState(p).Buttons.Start == ButtonState.Pressed||
                          (GamePad.GetState(p).Buttons.A == ButtonState.Pressed))

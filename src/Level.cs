@@ -1931,8 +1931,8 @@ namespace MegaRunner
             float count = bin.ReadSingle();
             for (int i = 0; i < count; i++)
                 {
-                Vector3 position = new Vector3(0, 0, 0);
-                Vector3 size = new Vector3(1, 1, 1);
+                Vector3 position = Vector3.Zero;
+                Vector3 size = Vector3.One;
                 position.X = bin.ReadSingle();
                 position.Y = bin.ReadSingle();
                 position.Z = bin.ReadSingle();
