@@ -236,7 +236,7 @@ namespace MegaRunner
                     {
                         pos.X = position.X + font.MeasureString(p.Substring(0, n)).X * k_height * 0.8f;
                         pos.Y = position.Y + i * font.LineSpacing * k_height * 0.8f;
-                        buttons.Add(new xboxButtons(Convert.ToChar("\"").ToString(), pos, k_width, k_height));
+                        buttons.Add(new xboxButtons("\"", pos, k_width, k_height));
                     }
                 }
                 i++;
@@ -263,7 +263,7 @@ namespace MegaRunner
         public void Draw(SpriteBatch spriteBatch, SpriteFont font)
         {
             // These two glyphs are drawn smaller and shifted left and down, unlike the others.
-            if (text == " " || text == Convert.ToChar("\"").ToString())
+            if (text == " " || text == "\"")
             {
                 spriteBatch.DrawString(font, text, position + new Vector2(-5 * k_width, 5 * k_height), Color.White, 0, Vector2.Zero, 0.25f * k_height, SpriteEffects.None, 1);
             }

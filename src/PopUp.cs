@@ -170,7 +170,7 @@ namespace MegaRunner
                     {
                         button.X = position.X + font.MeasureString(f.Substring(0, l)).X * k_height * 0.8f;
                         button.Y = position.Y + h * font.LineSpacing * k_height * 0.8f;
-                        buttons.Add(new xboxButtons(Convert.ToChar(34).ToString(), button, k_width, k_height));
+                        buttons.Add(new xboxButtons("\"", button, k_width, k_height));
                     }
                 }
                 h++;
