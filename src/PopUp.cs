@@ -118,14 +118,14 @@ namespace MegaRunner
         public void GenerateButtons(string txt, SpriteFont font)
         {
             buttons.Clear();
-            string[] result = txt.Split('\n');
+            string[] lines = txt.Split('\n');
             // Starts at -1, so icons on the first line sit one line spacing above the panel's top
             // edge.
             int h = -1;
-            Vector2 button = Vector2.Zero;
+            Vector2 pos = Vector2.Zero;
 
 
-            foreach (string f in result)
+            foreach (string f in lines)
             {
                 for (int l = 0; l < f.Length; l++)
                 {
@@ -133,44 +133,44 @@ namespace MegaRunner
                     {
                         // One character can match at most one branch, so each marker adds exactly
                         // one icon.
-                        button.X = position.X + font.MeasureString(f.Substring(0, l)).X * k_height * 0.8f;
-                        button.Y = position.Y + h * font.LineSpacing * k_height * 0.8f;
-                        buttons.Add(new xboxButtons("'", button, k_width, k_height));
+                        pos.X = position.X + font.MeasureString(f.Substring(0, l)).X * k_height * 0.8f;
+                        pos.Y = position.Y + h * font.LineSpacing * k_height * 0.8f;
+                        buttons.Add(new xboxButtons("'", pos, k_width, k_height));
                     }
 
                     if (f.Substring(l, 1) == "#")
                     {
-                        button.X = position.X + font.MeasureString(f.Substring(0, l)).X * k_height * 0.8f;
-                        button.Y = position.Y + h * font.LineSpacing * k_height * 0.8f;
-                        buttons.Add(new xboxButtons(")", button, k_width, k_height));
+                        pos.X = position.X + font.MeasureString(f.Substring(0, l)).X * k_height * 0.8f;
+                        pos.Y = position.Y + h * font.LineSpacing * k_height * 0.8f;
+                        buttons.Add(new xboxButtons(")", pos, k_width, k_height));
                     }
 
                     if (f.Substring(l, 1) == "$")
                     {
-                        button.X = position.X + font.MeasureString(f.Substring(0, l)).X * k_height * 0.8f;
-                        button.Y = position.Y + h * font.LineSpacing * k_height * 0.8f;
-                        buttons.Add(new xboxButtons("&", button, k_width, k_height));
+                        pos.X = position.X + font.MeasureString(f.Substring(0, l)).X * k_height * 0.8f;
+                        pos.Y = position.Y + h * font.LineSpacing * k_height * 0.8f;
+                        buttons.Add(new xboxButtons("&", pos, k_width, k_height));
                     }
 
                     if (f.Substring(l, 1) == "%")
                     {
-                        button.X = position.X + font.MeasureString(f.Substring(0, l)).X * k_height * 0.8f;
-                        button.Y = position.Y + h * font.LineSpacing * k_height * 0.8f;
-                        buttons.Add(new xboxButtons("(", button, k_width, k_height));
+                        pos.X = position.X + font.MeasureString(f.Substring(0, l)).X * k_height * 0.8f;
+                        pos.Y = position.Y + h * font.LineSpacing * k_height * 0.8f;
+                        buttons.Add(new xboxButtons("(", pos, k_width, k_height));
                     }
 
                     if (f.Substring(l, 1) == "^")
                     {
-                        button.X = position.X + font.MeasureString(f.Substring(0, l)).X * k_height * 0.8f;
-                        button.Y = position.Y + h * font.LineSpacing * k_height * 0.8f;
-                        buttons.Add(new xboxButtons(" ", button, k_width, k_height));
+                        pos.X = position.X + font.MeasureString(f.Substring(0, l)).X * k_height * 0.8f;
+                        pos.Y = position.Y + h * font.LineSpacing * k_height * 0.8f;
+                        buttons.Add(new xboxButtons(" ", pos, k_width, k_height));
                     }
 
                     if (f.Substring(l, 1) == "&")
                     {
-                        button.X = position.X + font.MeasureString(f.Substring(0, l)).X * k_height * 0.8f;
-                        button.Y = position.Y + h * font.LineSpacing * k_height * 0.8f;
-                        buttons.Add(new xboxButtons("\"", button, k_width, k_height));
+                        pos.X = position.X + font.MeasureString(f.Substring(0, l)).X * k_height * 0.8f;
+                        pos.Y = position.Y + h * font.LineSpacing * k_height * 0.8f;
+                        buttons.Add(new xboxButtons("\"", pos, k_width, k_height));
                     }
                 }
                 h++;
