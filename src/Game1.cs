@@ -1042,7 +1042,7 @@ namespace MegaRunner
                     }
                 }
 
-                bool b = false;
+                bool escapeHandled = false;
                 if (currentScreen == Screen.MainMenuScreen || level.pause)
                 {
                     if ((now.IsKeyDown(Keys.Escape) && pre.IsKeyUp(Keys.Escape)) || (now_xbox.Buttons.B == ButtonState.Pressed && pre_xbox.Buttons.B == ButtonState.Released))
@@ -1050,113 +1050,113 @@ namespace MegaRunner
                         menumove_s.Play(level.soundvolume, 0, 0);
                         if (enterKey)
                         {
-                            if (!b)
+                            if (!escapeHandled)
                             {
                                 enterKey = false;
                                 licenseKey = "";
                                 currentKeyPosition = 1;
                                 AddToFade();
                                 mainMenu.IsActive = true;
-                                b = true;
+                                escapeHandled = true;
                             }
                         }
                         if (mainMenu.IsActive)
                         {
-                            if (!b)
+                            if (!escapeHandled)
                             {
                                 AddToFade();
                                 mainMenu.IsActive = false;
                                 exitMenu.IsActive = true;
-                                b = true;
+                                escapeHandled = true;
                             }
                         }
                         if (unlockMenu.IsActive)
                         {
-                            if (!b)
+                            if (!escapeHandled)
                             {
                                 AddToFade();
                                 unlockMenu.IsActive = false;
                                 mainMenu.IsActive = true;
-                                b = true;
+                                escapeHandled = true;
                             }
                         }
                         if (optionsMenu.IsActive)
                         {
-                            if (!b)
+                            if (!escapeHandled)
                             {
                                 SaveGame();
                                 SaveSettings();
                                 AddToFade();
                                 optionsMenu.IsActive = false;
                                 mainMenu.IsActive = true;
-                                b = true;
+                                escapeHandled = true;
                             }
                         }
                         if (awardsMenu.IsActive)
                         {
-                            if (!b)
+                            if (!escapeHandled)
                             {
                                 AddToFade();
                                 awardsMenu.IsActive = false;
                                 mainMenu.IsActive = true;
-                                b = true;
+                                escapeHandled = true;
                             }
                         }
                         if (creditsMenu.IsActive)
                         {
-                            if (!b)
+                            if (!escapeHandled)
                             {
                                 AddToFade();
                                 creditsMenu.IsActive = false;
                                 mainMenu.IsActive = true;
-                                b = true;
+                                escapeHandled = true;
                             }
                         }
                         if (selectLevelMenu.IsActive)
                         {
-                            if (!b)
+                            if (!escapeHandled)
                             {
                                 AddToFade();
                                 SaveGame();
                                 selectLevelMenu.IsActive = false;
                                 mainMenu.IsActive = true;
-                                b = true;
+                                escapeHandled = true;
                                 PlayMusic("menu");
                             }
                         }
                         if (selectLevelEditorMenu.IsActive)
                         { 
-                            if (!b)
+                            if (!escapeHandled)
                             {
                                 AddToFade();
                                 selectLevelEditorMenu.IsActive = false;
                                 mainMenu.IsActive = true;
-                                b = true;
+                                escapeHandled = true;
                             }
                         }
                         if (exitMenu.IsActive)
                         {
-                            if (!b)
+                            if (!escapeHandled)
                             {
                                 AddToFade();
                                 exitMenu.IsActive = false;
                                 mainMenu.IsActive = true;
-                                b = true;
+                                escapeHandled = true;
                             }
                         }
                         if (pauseMenu.IsActive)
                         {
-                            if (!b)
+                            if (!escapeHandled)
                             {
                                 level.pause = false;
                                 pauseMenu.IsActive = false;
-                                b = true;
+                                escapeHandled = true;
                             }
                         }
                     }
                 }
 
-                if (b == false && !level.dialog_show)
+                if (escapeHandled == false && !level.dialog_show)
                 {
                     if ((now.IsKeyDown(Keys.Escape) && pre.IsKeyUp(Keys.Escape)) || (now_xbox.Buttons.Start == ButtonState.Pressed && pre_xbox.Buttons.Start == ButtonState.Released))
                     {
@@ -1454,14 +1454,14 @@ namespace MegaRunner
                             }
                         }
 
-                        bool b2 = false;
+                        bool enterHandled = false;
 
                         if (((now.IsKeyDown(Keys.Enter) && pre.IsKeyUp(Keys.Enter)) || (now_xbox.Buttons.A == ButtonState.Pressed && pre_xbox.Buttons.A == ButtonState.Released)))
                         {
                             menuselect_s.Play(level.soundvolume, 1, 0);
                             if (mainMenu.IsActive)
                             {
-                                if (!b2)
+                                if (!enterHandled)
                                 {
                                     mainMenu.IsActive = false;
                                     AddToFade();
@@ -1506,14 +1506,14 @@ namespace MegaRunner
                                     {
                                         exitMenu.IsActive = true;
                                     }
-                                    b2 = true;
+                                    enterHandled = true;
                                 }
                             }
                             if (selectLevelMenu.IsActive == true)
                             {
                                 if (selectLevelMenu.selected == "Play")
                                 {
-                                    if (!b2)
+                                    if (!enterHandled)
                                     {
                                         if (completed_levels + 1 < current_level)
                                         {
@@ -1548,10 +1548,10 @@ namespace MegaRunner
                                     KillDialog();
                                     selectLevelMenu.IsActive = false;
                                     mainMenu.IsActive = true;
-                                    b2 = true;
+                                    enterHandled = true;
                                 }
                             }
-                            if (selectLevelEditorMenu.IsActive == true && !b2)
+                            if (selectLevelEditorMenu.IsActive == true && !enterHandled)
                             {
                                 if (selectLevelEditorMenu.selected == "Edit")
                                 {
@@ -1570,7 +1570,7 @@ namespace MegaRunner
                                     current_level_editor++;
                                     levelShow.LoadLevel(current_level_editor);
                                     levelShow.BuildLevelForGame();
-                                    b2 = true;
+                                    enterHandled = true;
                                 }
                                 if (selectLevelEditorMenu.selected == "Previous")
                                 {
@@ -1579,7 +1579,7 @@ namespace MegaRunner
                                         current_level_editor--;
                                         levelShow.LoadLevel(current_level_editor);
                                         levelShow.BuildLevelForGame();
-                                        b2 = true;
+                                        enterHandled = true;
                                     }
                                 }
                                 if (selectLevelEditorMenu.selected == "Back")
@@ -1589,7 +1589,7 @@ namespace MegaRunner
                                     KillDialog();
                                     selectLevelEditorMenu.IsActive = false;
                                     mainMenu.IsActive = true;
-                                    b2 = true;
+                                    enterHandled = true;
                                 }
                             }
 
@@ -1602,7 +1602,7 @@ namespace MegaRunner
                                     AddToFade();
                                     optionsMenu.IsActive = false;
                                     mainMenu.IsActive = true;
-                                    b2 = true;
+                                    enterHandled = true;
                                 }
 
                                 if (optionsMenu.selected == "Apply Resolution")
@@ -1615,7 +1615,7 @@ namespace MegaRunner
                             }
                             if (awardsMenu.IsActive)
                             {
-                                if (!b2)
+                                if (!enterHandled)
                                 {
                                     awardsMenu.IsActive = false;
                                     if (awardsMenu.selected == "Back")
@@ -1623,12 +1623,12 @@ namespace MegaRunner
                                         AddToFade();
                                         mainMenu.IsActive = true;
                                     }
-                                    b2 = true;
+                                    enterHandled = true;
                                 }
                             }
                             if (creditsMenu.IsActive)
                             {
-                                if (!b2)
+                                if (!enterHandled)
                                 {
                                     creditsMenu.IsActive = false;
                                     if (creditsMenu.selected == "Back")
@@ -1636,12 +1636,12 @@ namespace MegaRunner
                                         AddToFade();
                                         mainMenu.IsActive = true;
                                     }
-                                    b2 = true;
+                                    enterHandled = true;
                                 }
                             }
                             if (unlockMenu.IsActive == true)
                             {
-                                if (!b2)
+                                if (!enterHandled)
                                 {
                                     unlockMenu.IsActive = false;
                                     if (unlockMenu.selected == "Back")
@@ -1660,17 +1660,17 @@ namespace MegaRunner
                                         Process.Start(new ProcessStartInfo("buy.url") { UseShellExecute = true });
                                         this.Exit();
                                     }
-                                    b2 = true;
+                                    enterHandled = true;
                                 }
                             }
                             if (exitMenu.IsActive)
                             {
-                                if (!b2)
+                                if (!enterHandled)
                                 {
                                     exitMenu.IsActive = false;
                                     if (exitMenu.selected == "No") mainMenu.IsActive = true;
                                     if (exitMenu.selected == "Yes") this.Exit();
-                                    b2 = true;
+                                    enterHandled = true;
                                 }
                             }
                         }
